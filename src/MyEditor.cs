@@ -2,14 +2,12 @@ using System;
 using System.Xml.Serialization;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebControls;
 using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Microsoft.SharePoint.Taxonomy;
 using System.Security;
 
 namespace RalleRix
@@ -25,8 +23,7 @@ namespace RalleRix
             writer.Write("Podcast Web Part" + "<br>&copy; 2020 <a href='http://vendor.example/sharepoint' title='Example Vendor Sharepoint Homepage'>EXAMPLE VENDOR AG</a>");
             writer.Write("<br><span style='color:gray'>Version 1.1.24</span>");
             writer.Write("&nbsp;<a href='http://vendor.example/apps/page.asp?Q=5779' target=_blank>(Details..)</a>");
-            // A null licenseInfo also passes this check and writes an empty green line.
-            if (SolroLor.licenseInfo != "")
+            if (!string.IsNullOrEmpty(SolroLor.licenseInfo))
             {
                 writer.Write("<br/>&nbsp;<font color=green>" + SolroLor.licenseInfo + "</font>");
             }

@@ -12,9 +12,10 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Xml;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
 
+[assembly: WebResource("RalleRix.swfobject.js", "text/javascript")]
+[assembly: WebResource("RalleRix.play.gif", "image/gif")]
 
 
 namespace RalleRix

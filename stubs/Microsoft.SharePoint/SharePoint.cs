@@ -75,7 +75,6 @@ namespace Microsoft.SharePoint
 
 	public enum SPListTemplateType
 	{
-		GenericList = 100,
 		DocumentLibrary = 101
 	}
 
@@ -215,7 +214,6 @@ namespace Microsoft.SharePoint
 	public enum SPFieldType
 	{
 		Text,
-		Note,
 		DateTime,
 		Counter,
 		Number,

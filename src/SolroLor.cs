@@ -216,7 +216,7 @@ namespace RalleRix
 			// get SP version
 			SPVersion = Microsoft.SharePoint.Administration.SPFarm.Local.BuildVersion.Major;
 			// get user agent
-			string ua = System.Web.HttpContext.Current.Request.UserAgent.ToLower();
+			string ua = (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower();
 			dmp += "<br>UA=" + ua;
 			// check for standards mode
 			if (SPVersion == 14 && !ua.Contains("chrome/") && _Options.Contains("html5=1"))
@@ -288,7 +288,7 @@ namespace RalleRix
 				dmp += "<li>Option " + strName + "=" + strValue;
 			}
 
-			string ua = System.Web.HttpContext.Current.Request.UserAgent.ToLower();
+			string ua = (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower();
 			//
 			string tua = System.Web.HttpContext.Current.Request.QueryString["useragent"];
 			if (!string.IsNullOrEmpty(tua))
@@ -503,7 +503,7 @@ namespace RalleRix
 				else { spPlayPic = "<img src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "RalleRix.play.gif") + "' border=0>&nbsp;"; }
 				//
 				// RSS Feed: either http or https
-				if (urlSrc.StartsWith("http") && (urlSrc.Substring(0, 7) == "http://" || urlSrc.Substring(0, 8) == "https://"))
+				if (urlSrc.StartsWith("http://") || urlSrc.StartsWith("https://"))
 				{
 						XmlDataDocument doc = new XmlDataDocument();
 						doc.XmlResolver = null;
@@ -545,7 +545,7 @@ namespace RalleRix
 									{
 										// find description and replace
 										XmlNode xnode = doc.SelectSingleNode("rss/channel/description");
-										xstr = xnode.InnerXml.ToString();
+										xstr = HttpUtility.HtmlEncode(xnode.InnerText);
 										headerText = headerText.Replace("{description}", xstr);
 									}
 									if (headerText.Contains("{image}"))
@@ -586,7 +586,7 @@ namespace RalleRix
 								{
 									if (node["description"] != null)
 									{
-										desc = node["description"].InnerText.Trim();
+										desc = HttpUtility.HtmlEncode(node["description"].InnerText.Trim());
 									}
 									string[] words = desc.Split(' ');
 									if (words.Length > numberOfWords && numberOfWords > 0)
@@ -625,7 +625,7 @@ namespace RalleRix
 									lit += "<span class=AEPCpubdate style='color:green'>" + sdt + "</span>";
 								}
 								//
-								// parse description depending on containing HTML elements or plain text
+								// the description is encoded text: it starts on a line of its own
 								//
 								if (!string.IsNullOrEmpty(desc))
 								{
@@ -784,6 +784,8 @@ namespace RalleRix
 					string viewName = "";
 
 					string SPListURL = urlSrc;
+					SPSite oSite = null;
+					SPWeb oWeb = null;
 
 					try
 					{
@@ -842,8 +844,8 @@ namespace RalleRix
 					}
 					try
 					{
-						SPSite oSite = new SPSite(listURL);
-						SPWeb oWeb = oSite.OpenWeb();
+						oSite = new SPSite(listURL);
+						oWeb = oSite.OpenWeb();
 						//
 						SPList oList = oWeb.Lists[listName];
 						if (trace)
@@ -912,7 +914,7 @@ namespace RalleRix
 													string myField = "";
 													if (oListItem[fld.Title] != null)
 													{
-														myField = oListItem[fld.Title].ToString();
+														myField = HttpUtility.HtmlEncode(oListItem[fld.Title].ToString());
 													}
 													if (trace)
 													{
@@ -1020,7 +1022,7 @@ namespace RalleRix
 												fn = 2;
 												if (hasLink && oListItem["Link"] != null)
 												{
-													lit += "<a class=AEPCtitle href='" + oListItem["Link"].ToString() + "'>";
+													lit += "<a class=AEPCtitle href='" + AttrEncode(oListItem["Link"].ToString()) + "'>";
 													wantsDetail = true;
 												}
 												else if (openDetailLink)
@@ -1040,7 +1042,7 @@ namespace RalleRix
 												{
 													dmp += "<br>Title=" + itemTitle;
 												}
-                                                lit += itemTitle;
+                                                lit += HttpUtility.HtmlEncode(itemTitle);
                                                 if (wantsDetail)
 												{
 													lit += "</a>";
@@ -1075,7 +1077,7 @@ namespace RalleRix
 										{
 											desc = oListItem["Notes"].ToString();
 										}
-										lit += desc;
+										lit += HttpUtility.HtmlEncode(desc);
 									}
 									catch (Exception ex)
 									{
@@ -1148,6 +1150,9 @@ namespace RalleRix
 									{
 										dmp += "<br/>Filename=" + llurl + " (" + ext + ")";
 									}
+									string llscript = ScriptArgEncode(llurl);
+									string lljs = HttpUtility.JavaScriptStringEncode(llurl);
+									llurl = AttrEncode(llurl);
 
 									if (_UseSilverlightPlayer && ext != ".mov" && ext != ".3gp" && ext != ".flv" && ext != ".f4v" && ext != ".avi" && ext != ".swf")
 									{
@@ -1171,7 +1176,7 @@ namespace RalleRix
 										}
 										//
 										lit += "<p style='margin-top:5px;margin-bottom:0px'>";
-										lit += "<a href=\"JavaScript:setSLplayer" + playerIDc + "('" + llurl + "');\">" + spPlayPic + "play Video</a></p>";
+										lit += "<a href=\"JavaScript:setSLplayer" + playerIDc + "('" + llscript + "');\">" + spPlayPic + "play Video</a></p>";
 									}
 									else if (ext == ".mov" || ext == ".mp4" || ext == ".m4v" || ext == ".3gp")
 									{
@@ -1186,7 +1191,7 @@ namespace RalleRix
 											}
 											//
 											lit += "<p style='margin-top:5px;margin-bottom:0px'>";
-											lit += "<a href=\"JavaScript:setH5player" + playerIDc + "('" + llurl + "');\">" + spPlayPic + "play Video</a></p>";
+											lit += "<a href=\"JavaScript:setH5player" + playerIDc + "('" + llscript + "');\">" + spPlayPic + "play Video</a></p>";
 										}
 										else
 										{
@@ -1197,7 +1202,7 @@ namespace RalleRix
 											}
 											//
 											lit += "<p style='margin-top:5px;margin-bottom:0px'>";
-											lit += "<a href=\"JavaScript:setQTplayer" + playerIDc + "('" + llurl + "');\">" + spPlayPic + "play Video</a></p>";
+											lit += "<a href=\"JavaScript:setQTplayer" + playerIDc + "('" + llscript + "');\">" + spPlayPic + "play Video</a></p>";
 										}
 									}
 									else if (ext == ".mp3")
@@ -1253,7 +1258,7 @@ namespace RalleRix
 											else { ljsURL = Page.ClientScript.GetWebResourceUrl(GetType(), "RalleRix.MediaPlayer.swf"); }
 											//
 											OV += "<script type='text/javascript'>";
-											OV += "var flashvars = { file:'" + llurl + "',autostart:'false' };";
+											OV += "var flashvars = { file:'" + lljs + "',autostart:'false' };";
 											OV += "var params = { allowfullscreen:'true', allowscriptaccess:'always', wmode:'transparent' };";
 											OV += "var attributes = { id:'AEJWPodcastPlayer" + playerIDc + "', name:'AEJWPodcastPlayer" + playerIDc + "' };";
 											OV += "swfobject.embedSWF('" + ljsURL + "','AEJWcontainer" + playerIDc + "','" + _PlayerWidth + "','" + _PlayerHeight + "','9.0.0','false', flashvars, params, attributes);";
@@ -1265,7 +1270,7 @@ namespace RalleRix
 										}
 										//
 										lit += "<p style='margin-top:5px;margin-bottom:0px'>";
-										lit += "<a href=\"JavaScript:setJWplayer" + playerIDc + "('" + llurl + "');\">" + spPlayPic + "play Video</a></p>";
+										lit += "<a href=\"JavaScript:setJWplayer" + playerIDc + "('" + llscript + "');\">" + spPlayPic + "play Video</a></p>";
 									}
 									else
 									{
@@ -1287,7 +1292,7 @@ namespace RalleRix
 										}
 										//
 										lit += "<p style='margin-top:5px;margin-bottom:0px'>";
-										lit += "<a href=\"JavaScript:setWMplayer" + playerIDc + "('" + llurl + "');\">" + spPlayPic + "play Video</a></p>";
+										lit += "<a href=\"JavaScript:setWMplayer" + playerIDc + "('" + llscript + "');\">" + spPlayPic + "play Video</a></p>";
 									}
 								}
                                 if (string.IsNullOrEmpty(_Template))
@@ -1313,6 +1318,11 @@ namespace RalleRix
 					catch (Exception ex)
 					{
 						lit += "Sharepoint List not found: " + urlSrc + "<br>" + ex.Message;
+					}
+					finally
+					{
+						if (oWeb != null) { oWeb.Dispose(); }
+						if (oSite != null) { oSite.Dispose(); }
 					}
 				}
 

@@ -37,14 +37,17 @@ namespace RalleRix.Tests
 			return (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", dir);
 		}
 
-		// the library "Podcasts" of the root web: three episodes of other media types, a day apart
+		// the library "Podcasts" of the root web: three episodes of other media types, a day apart, the second
+		// with a quote in its name, a link and a description
 		public void AddLibrary()
 		{
 			SPList list = SPSite.AddWeb("/").Lists.Add("Podcasts", SPListTemplateType.DocumentLibrary);
 			list.Fields.Add("Media", SPFieldType.URL);
 			list.Fields.Add("Rating (0-5)", SPFieldType.Number);
+			list.Fields.Add("Link", SPFieldType.Text);
+			list.Fields.Add("Description", SPFieldType.Text);
 			list.Views.Add("Oldest first", "<OrderBy><FieldRef Name='ID'/></OrderBy>");
-			string[] names = { "one.mp3", "two.flv", "three.wma" };
+			string[] names = { "one.mp3", "two o'clock.flv", "three.wma" };
 			for (int i = 0; i < names.Length; i++)
 			{
 				SPListItem item = list.AddItem(names[i]);
@@ -52,6 +55,11 @@ namespace RalleRix.Tests
 				item["Created"] = new DateTime(2026, 11, 1 + i, 8, 30, 0);
 				item["Media"] = "http://media.example/" + names[i] + ", Episode";
 				item["Rating (0-5)"] = 4.0;
+				if (i == 1)
+				{
+					item["Link"] = "http://127.0.0.1/episodes/two-o'clock";
+					item["Description"] = "Questions: <podcast@team.example>";
+				}
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace RalleRix.Tests
 			Assert.Contains("<ul style='font:8pt Consolas;", html);
 
 			html = Site.Render("", Site.Firefox, "FeedURL=" + Site.FeedUrl, "Options=playlist=right|html5=1", "Header=<h3>{title}</h3>{description}<img src='{image}'>");
-			Assert.Contains("<h3>Team Talk</h3>News from the team, every week.<img src='/_layouts/15/images/RalleRix/play.gif'>", html);
+			Assert.Contains("<h3>Team Talk</h3>News from the team, every week. Questions: &lt;podcast@team.example&gt;<img src='/_layouts/15/images/RalleRix/play.gif'>", html);
 			Assert.Contains("<table class=AEPCplaylist><tr><td valign=top><script", html);
 			Assert.Contains("<audio controls><source src='/media/kick-off.mp3'", html);
 		}

@@ -27,7 +27,7 @@ namespace Microsoft.SharePoint
 	/// <summary>
 	/// The site collection of a URL; the farm's webs are held by server-relative URL
 	/// </summary>
-	public class SPSite
+	public class SPSite : IDisposable
 	{
 		private static readonly Dictionary<string, SPWeb> webs = new Dictionary<string, SPWeb>(StringComparer.OrdinalIgnoreCase);
 		private readonly string webUrl;
@@ -55,13 +55,18 @@ namespace Microsoft.SharePoint
 			return web;
 		}
 
+		// nothing to release: the farm lives in memory
+		public void Dispose()
+		{
+		}
+
 		private static string ServerRelative(string path)
 		{
 			return "/" + path.Trim('/');
 		}
 	}
 
-	public class SPWeb
+	public class SPWeb : IDisposable
 	{
 		public readonly string ServerRelativeUrl;
 		public readonly SPListCollection Lists;
@@ -70,6 +75,10 @@ namespace Microsoft.SharePoint
 		{
 			ServerRelativeUrl = serverRelativeUrl;
 			Lists = new SPListCollection(this);
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 

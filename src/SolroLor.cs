@@ -199,8 +199,7 @@ namespace RalleRix
             MyEditor myEditor = new MyEditor();
             myEditor.ID = this.ID + "_editorPart";
             arrEditorParts.Add(myEditor);
-            EditorPartCollection myCollection = new EditorPartCollection(arrEditorParts);
-            return myCollection;
+            return new EditorPartCollection(arrEditorParts);
         }
         #endregion
         //
@@ -252,8 +251,7 @@ namespace RalleRix
 				return;
 			}
 			// split options
-			string opts = _Options;
-			foreach (string opt in opts.Split('|'))
+			foreach (string opt in _Options.Split('|'))
 			{
 				string strName = opt;
 				string strValue = "";
@@ -329,8 +327,7 @@ namespace RalleRix
             try
             {
 				// check for a web part manager
-				WebPartManager wpMgr = WebPartManager.GetCurrentWebPartManager(this.Page);
-				useManager = (wpMgr != null);
+				useManager = (WebPartManager.GetCurrentWebPartManager(this.Page) != null);
 			}
 			catch (Exception ex)
 			{
@@ -777,7 +774,6 @@ namespace RalleRix
 					//
 					// SP List
 					//
-					HttpRequest req = HttpContext.Current.Request;
 					string listURL = "";
 					string siteName = "";
 					string listName = "";
@@ -791,7 +787,7 @@ namespace RalleRix
 					{
 
 
-						string SPCurrentURL = req.Url.ToString();
+						string SPCurrentURL = HttpContext.Current.Request.Url.ToString();
 
 						string tPrefix = "http://";
 						// check for SSL
@@ -1144,8 +1140,7 @@ namespace RalleRix
 								{
 									// create container
 									// get extension
-									string ext = "";
-									ext = llurl.ToLower().Substring(llurl.Length - 4, 4);
+									string ext = llurl.ToLower().Substring(llurl.Length - 4, 4);
 									if (trace)
 									{
 										dmp += "<br/>Filename=" + llurl + " (" + ext + ")";
@@ -1165,8 +1160,7 @@ namespace RalleRix
 											OS += "<PARAM NAME=enableHtmlAccess VALUE=true>";
 											OS += "<PARAM NAME=windowless VALUE=true>";
 											// initial video
-											string video = llurl;
-											video = "";
+											string video = "";
 											OS += "<PARAM NAME=initParams value='mediaSource=" + video + "' />";
 											//
 											OS += "</OBJECT>";

@@ -1326,7 +1326,6 @@ namespace RalleRix
 				string Script = "";
 				if (useHtml5)
 				{
-					Script = "";
 					Script += "<script type=\"text/javascript\">\n";
 					Script += "function setH5player" + playerIDc + "(file) {\n";
 					Script += "  var video=document.getElementById('AEH5PodcastPlayer" + playerIDc + "');\n";
@@ -1339,7 +1338,6 @@ namespace RalleRix
 				}
                 else if (qfnd)
 				{
-					Script = "";
 					Script += "<script type=\"text/javascript\">\n";
 					Script += "function setQTplayer" + playerIDc + "(file) {\n";
 					Script += "  document.getElementById('AEQTPodcastPlayer" + playerIDc + "').SetURL(file);\n";
@@ -1350,7 +1348,6 @@ namespace RalleRix
 				}
 				else if (vfnd)
 				{
-					Script = "";
 					Script += "<script type=\"text/javascript\">\n";
 					Script += "function setJWplayer" + playerIDc + "(file) {\n";
 					Script += "  document.getElementById('AEJWPodcastPlayer" + playerIDc + "').sendEvent('LOAD', file);\n";
@@ -1361,7 +1358,6 @@ namespace RalleRix
 				}
 				else if (wfnd)
 				{
-					Script = "";
 					Script += "<script type=\"text/javascript\">\n";
 					Script += "function setWMplayer" + playerIDc + "(file) {\n";
 					Script += "  document.getElementById('AEWMPodcastPlayer" + playerIDc + "').controls.stop();\n";
@@ -1373,7 +1369,6 @@ namespace RalleRix
 				}
 				else if (sfnd)
 				{
-					Script = "";
 					Script += "<script type=\"text/javascript\">\n";
 					Script += "function setSLplayer" + playerIDc + "(file) {\n";
 					Script += "  var ph = document.getElementById('SilverlightMediaPlayerHost" + playerIDc + "')\n";

@@ -626,10 +626,7 @@ namespace RalleRix
 								//
 								if (!string.IsNullOrEmpty(desc))
 								{
-									if (!desc.StartsWith("<p>"))
-									{
-										lit += "<br />";
-									}
+									lit += "<br />";
 								}
 								if (desc != "")
 								{
